@@ -86,7 +86,7 @@ namespace WFT
             // survives postbacks.
             if ((dpMonthYear.Text ?? "") == "")
             {
-                // Builds "MM-yyyy", the exact layout btnRefresh_Click slices by position.
+                // Builds "MM-yyyy", the layout btnRefresh_Click reads.
                 dpMonthYear.Text = month + "-" + year;
             }
         }
@@ -94,13 +94,20 @@ namespace WFT
         {
             string dateStr = dpMonthYear.Text;
             int year, month;
-            // Expects "MM-yyyy" as written by Page_Load: month at positions 0-1, year at 3-6
-            // ("03-2024" gives month 3, year 2024). Shorter text throws here.
-            var yearStr = dateStr.Substring(3, 4);
-            var monthStr = dateStr.Substring(0, 2);
+            // Expects "MM-yyyy" as written by Page_Load, or the month without its leading zero
+            // ("3-2024" gives month 3, year 2024); other text shows a message instead of a grid.
+            DateTime date;
+            if (!DateTime.TryParseExact(dateStr, "M-yyyy", System.Globalization.CultureInfo.InvariantCulture,
+                System.Globalization.DateTimeStyles.None, out date))
+            {
+                dataMonthly.Visible = false;
+                lblNoData.Visible = true;
+                lblNoData.Text = "Enter the month as MM-yyyy";
+                return;
+            }
             var crPattern = CRPattern.Text;
-            year = Convert.ToInt32(yearStr);
-            month = Convert.ToInt32(monthStr);
+            year = date.Year;
+            month = date.Month;
             try
             {
                 DataTable myDataTable = sqlTestResultsData.

@@ -59,7 +59,7 @@ public class PageTests(Site site) : IClassFixture<Site>
                 string.Join("/", new[] { "class", "background-color:", "title" }.Select(a => Regex.Match(cell.Groups[1].Value, a + "=?\"?([^\";]*)").Groups[1].Value))
                 + "/" + WebUtility.HtmlDecode(cell.Groups[2].Value)).ToArray()).ToList();
 
-    Task<string> Refresh(string pattern) => site.PostBack(("dpMonthYear", "11-2026"), ("CRPattern", pattern), ("btnRefresh", "Refresh"));
+    Task<string> Refresh(string pattern, string month = "11-2026") => site.PostBack(("dpMonthYear", month), ("CRPattern", pattern), ("btnRefresh", "Refresh"));
 
     [Fact]
     public async Task OpeningThePageFillsInTheCurrentMonth()
@@ -95,6 +95,14 @@ public class PageTests(Site site) : IClassFixture<Site>
         var page = await Refresh("");
         Assert.Contains("No results for November 2026", page);
         Assert.DoesNotContain("<table", page);
+    }
+
+    [Fact]
+    public async Task RefreshTakesAMonthWithoutItsLeadingZeroAndAsksAgainForOtherText()
+    {
+        Assert.Contains("No results for March 2026", await Refresh("CR-%", "3-2026"));
+        foreach (var month in new[] { "abc", "00-2026", " " })
+            Assert.Contains("Enter the month as MM-yyyy", await Refresh("CR-%", month));
     }
 
     [Fact]
