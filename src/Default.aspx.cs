@@ -163,7 +163,7 @@ namespace WFT
                         if (((DataRowView)e.Row.DataItem).Row.ItemArray[i] != DBNull.Value &&
                             (int)((DataRowView)e.Row.DataItem).Row.ItemArray[i] >= 0)
                         {
-                            var day = ((BoundField)((DataControlFieldCell)(e.Row.Cells[i])).ContainingField).HeaderText;
+                            var day = ((DataControlFieldCell)(e.Row.Cells[i])).ContainingField.HeaderText;
                             var FT = ((DataRowView)e.Row.DataItem).Row.ItemArray[0].ToString().Trim();
                             var TM_Sect = ((DataRowView)e.Row.DataItem).Row.ItemArray[2].ToString().Trim();
                             // The year and month are read back from the grid ID set in
@@ -173,14 +173,14 @@ namespace WFT
                             string y = parameters[0];
                             string m = parameters[1];
 
-                            // k carries the status code into the report query; a status not
+                            // status carries the status code into the report query; a status not
                             // matched below keeps 2 and still triggers a lookup with that value.
-                            int k = 2;
+                            int status = 2;
                             if ((int)((DataRowView)e.Row.DataItem).Row.ItemArray[i] == 100)
                             {
             
                                 e.Row.Cells[i].Attributes.Add("class", "imageReport");
-                                k = 100;
+                                status = 100;
                 
                                 e.Row.Cells[i].BackColor = System.Drawing.Color.Bisque;
                                 e.Row.Cells[i].Text = "\u00AD\u00AD\u00A9";
@@ -188,49 +188,49 @@ namespace WFT
                             else if ((int)((DataRowView)e.Row.DataItem).Row.ItemArray[i] == 1)
                             {
                                 e.Row.Cells[i].Attributes.Add("class", "badReport");
-                                k = 1;
+                                status = 1;
                                 e.Row.Cells[i].BackColor = System.Drawing.Color.DarkSalmon;
                                 e.Row.Cells[i].Text = "?";
                             }
                             else if ((int)((DataRowView)e.Row.DataItem).Row.ItemArray[i] == 13)
                             {
                                 e.Row.Cells[i].Attributes.Add("class", "badReport");
-                                k = 13;
+                                status = 13;
                                 e.Row.Cells[i].BackColor = System.Drawing.Color.DarkSalmon;
                                 e.Row.Cells[i].Text = "X";
                             }
                             else if ((int)((DataRowView)e.Row.DataItem).Row.ItemArray[i] == 37)
                             {
                                 e.Row.Cells[i].Attributes.Add("class", "badReport");
-                                k = 37;
+                                status = 37;
                                 e.Row.Cells[i].BackColor = System.Drawing.Color.Khaki;
                                 e.Row.Cells[i].Text = "i";
                             }
                             else if ((int)((DataRowView)e.Row.DataItem).Row.ItemArray[i] == 87)
                             {
                                 e.Row.Cells[i].Attributes.Add("class", "badReport");
-                                k = 87;
+                                status = 87;
                                 e.Row.Cells[i].BackColor = System.Drawing.Color.Khaki;
                                 e.Row.Cells[i].Text = "c";
                             }
                             else if ((int)((DataRowView)e.Row.DataItem).Row.ItemArray[i] == 107)
                             {
                                 e.Row.Cells[i].Attributes.Add("class", "badReport");
-                                k = 107;
+                                status = 107;
                                 e.Row.Cells[i].BackColor = System.Drawing.Color.CornflowerBlue;
                                 e.Row.Cells[i].Text = " ";
                             }
                             else if ((int)((DataRowView)e.Row.DataItem).Row.ItemArray[i] == 207)
                             {
                                 e.Row.Cells[i].Attributes.Add("class", "badReport");
-                                k = 207;                
+                                status = 207;                
                                 e.Row.Cells[i].BackColor = System.Drawing.Color.PaleGreen;
                                 e.Row.Cells[i].Text = "?";
                             }
                             else if ((int)((DataRowView)e.Row.DataItem).Row.ItemArray[i] == 0)
                             {
                                 e.Row.Cells[i].Attributes.Add("class", "imageReport");
-                                k = 0;
+                                status = 0;
                                 e.Row.Cells[i].BackColor = System.Drawing.Color.PaleGreen;
                                 e.Row.Cells[i].Text = " ";
                             }
@@ -244,7 +244,7 @@ namespace WFT
                             myCommand.Parameters.AddWithValue("@TM_Sect", TM_Sect);
                             // The status is passed as text, so the comparison with IsChanged
                             // relies on SQL Server converting it.
-                            myCommand.Parameters.AddWithValue("@k", k.ToString());
+                            myCommand.Parameters.AddWithValue("@k", status.ToString());
                             myCommand.Parameters.AddWithValue("@day", (object)day ?? DBNull.Value);
                             myCommand.Parameters.AddWithValue("@y", y);
                             myCommand.Parameters.AddWithValue("@m", m);
