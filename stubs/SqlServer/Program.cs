@@ -35,88 +35,88 @@ while (true)
 
 void Serve(TcpClient client)
 {
-    using var s = client.GetStream();
+    using var stream = client.GetStream();
     var header = new byte[8];
     try
     {
         while (true)
         {
-            var m = new List<byte>();
+            var message = new List<byte>();
             do
             {
-                s.ReadExactly(header);
+                stream.ReadExactly(header);
                 var body = new byte[(header[2] << 8 | header[3]) - 8];
-                s.ReadExactly(body);
-                m.AddRange(body);
+                stream.ReadExactly(body);
+                message.AddRange(body);
             } while ((header[1] & 1) == 0);
-            var o = new List<byte>();
+            var reply = new List<byte>();
             if (header[0] == 0x12)
-                o.AddRange([0x00, 0, 11, 0, 6, 0x01, 0, 17, 0, 1, 0xFF, 16, 0, 0, 0, 0, 0, 2]);
+                reply.AddRange([0x00, 0, 11, 0, 6, 0x01, 0, 17, 0, 1, 0xFF, 16, 0, 0, 0, 0, 0, 2]);
             else if (header[0] == 0x10)
             {
-                Token(o, 0xE3, [7, 5, .. collation, 0]);
+                Token(reply, 0xE3, [7, 5, .. collation, 0]);
                 var name = Encoding.Unicode.GetBytes("SqlServer stand-in");
-                Token(o, 0xAD, [1, 0x74, 0, 0, 4, (byte)(name.Length / 2), .. name, 16, 0, 0, 0]);
-                Done(o, 0, 0);
+                Token(reply, 0xAD, [1, 0x74, 0, 0, 4, (byte)(name.Length / 2), .. name, 16, 0, 0, 0]);
+                Done(reply, 0, 0);
             }
             else
-                Rpc(m.ToArray(), o);
-            Send(s, o);
+                Rpc(message.ToArray(), reply);
+            Send(stream, reply);
         }
     }
     catch (Exception) { }
 }
 
-void Rpc(byte[] m, List<byte> o)
+void Rpc(byte[] message, List<byte> reply)
 {
-    int p = BitConverter.ToInt32(m, 0);
-    string Text(int bytes) { var t = Encoding.Unicode.GetString(m, p, bytes); p += bytes; return t; }
-    int nameLength = BitConverter.ToUInt16(m, p);
-    p += 2;
-    string name = nameLength == 0xFFFF ? "#" + BitConverter.ToUInt16(m, p) : Text(nameLength * 2);
-    p += nameLength == 0xFFFF ? 4 : 2;
+    int position = BitConverter.ToInt32(message, 0);
+    string Text(int bytes) { var t = Encoding.Unicode.GetString(message, position, bytes); position += bytes; return t; }
+    int nameLength = BitConverter.ToUInt16(message, position);
+    position += 2;
+    string name = nameLength == 0xFFFF ? "#" + BitConverter.ToUInt16(message, position) : Text(nameLength * 2);
+    position += nameLength == 0xFFFF ? 4 : 2;
     var names = new List<string>();
     var values = new List<object>();
     try
     {
-        while (p < m.Length && m[p] != 0xFF && m[p] != 0x80)
+        while (position < message.Length && message[position] != 0xFF && message[position] != 0x80)
         {
-            names.Add(Text(m[p++] * 2));
-            p++;
-            var type = m[p++];
+            names.Add(Text(message[position++] * 2));
+            position++;
+            var type = message[position++];
             if (type == 0x26)
             {
-                int length = m[++p];
-                values.Add(length == 0 ? null : length == 4 ? BitConverter.ToInt32(m, p + 1) : BitConverter.ToInt64(m, p + 1));
-                p += 1 + length;
+                int length = message[++position];
+                values.Add(length == 0 ? null : length == 4 ? BitConverter.ToInt32(message, position + 1) : BitConverter.ToInt64(message, position + 1));
+                position += 1 + length;
             }
             else if (type == 0xE7)
             {
-                p += 7;
-                int length = BitConverter.ToUInt16(m, p);
-                p += 2;
+                position += 7;
+                int length = BitConverter.ToUInt16(message, position);
+                position += 2;
                 values.Add(length == 0xFFFF ? null : Text(length));
             }
             else throw new NotSupportedException($"parameter type 0x{type:X2} is not supported");
         }
-        var r = new List<byte>();
+        var results = new List<byte>();
         if (name == "#10")
-            Run((string)values[0], names[2..], values[2..], r);
+            Run((string)values[0], names[2..], values[2..], results);
         else if (procs.TryGetValue(name, out var body))
-            Run(body, names, values, r);
+            Run(body, names, values, results);
         else throw new InvalidOperationException($"Could not find stored procedure '{name}'.");
-        o.AddRange(r);
-        Done(o, 0, 0);
+        reply.AddRange(results);
+        Done(reply, 0, 0);
     }
     catch (Exception e)
     {
         var text = Encoding.Unicode.GetBytes(e.Message);
-        Token(o, 0xAA, [.. BitConverter.GetBytes(50000), 1, 16, .. BitConverter.GetBytes((ushort)(text.Length / 2)), .. text, 0, 0, 1, 0, 0, 0]);
-        Done(o, 2, 0);
+        Token(reply, 0xAA, [.. BitConverter.GetBytes(50000), 1, 16, .. BitConverter.GetBytes((ushort)(text.Length / 2)), .. text, 0, 0, 1, 0, 0, 0]);
+        Done(reply, 2, 0);
     }
 }
 
-void Run(string sql, List<string> names, List<object> values, List<byte> o = null)
+void Run(string sql, List<string> names, List<object> values, List<byte> reply = null)
 {
     sql = Regex.Replace(sql.Trim().TrimEnd(';'), @"\bSELECT\s+TOP\s+(\d+)\b(.*)$", "SELECT$2 LIMIT $1", Opts);
     lock (db)
@@ -127,7 +127,7 @@ void Run(string sql, List<string> names, List<object> values, List<byte> o = nul
         using var reader = cmd.ExecuteReader();
         do
         {
-            if (o == null || reader.FieldCount == 0) continue;
+            if (reply == null || reader.FieldCount == 0) continue;
             var rows = new List<object[]>();
             while (reader.Read())
             {
@@ -136,51 +136,51 @@ void Run(string sql, List<string> names, List<object> values, List<byte> o = nul
                 rows.Add(row);
             }
             var isInt = Enumerable.Range(0, reader.FieldCount).Select(i => rows.All(row => row[i] is long or DBNull)).ToArray();
-            o.Add(0x81);
-            o.AddRange(BitConverter.GetBytes((ushort)reader.FieldCount));
+            reply.Add(0x81);
+            reply.AddRange(BitConverter.GetBytes((ushort)reader.FieldCount));
             for (int i = 0; i < reader.FieldCount; i++)
             {
                 var column = Encoding.Unicode.GetBytes(reader.GetName(i));
-                o.AddRange(isInt[i] ? [0, 0, 0, 0, 1, 0, 0x26, 4] : [0, 0, 0, 0, 1, 0, 0xE7, 0x40, 0x1F, .. collation]);
-                o.AddRange([(byte)(column.Length / 2), .. column]);
+                reply.AddRange(isInt[i] ? [0, 0, 0, 0, 1, 0, 0x26, 4] : [0, 0, 0, 0, 1, 0, 0xE7, 0x40, 0x1F, .. collation]);
+                reply.AddRange([(byte)(column.Length / 2), .. column]);
             }
             foreach (var row in rows)
             {
-                o.Add(0xD1);
+                reply.Add(0xD1);
                 for (int i = 0; i < row.Length; i++)
-                    if (isInt[i]) o.AddRange(row[i] is long v ? [4, .. BitConverter.GetBytes((int)v)] : [0]);
-                    else if (row[i] is DBNull) o.AddRange([0xFF, 0xFF]);
+                    if (isInt[i]) reply.AddRange(row[i] is long v ? [4, .. BitConverter.GetBytes((int)v)] : [0]);
+                    else if (row[i] is DBNull) reply.AddRange([0xFF, 0xFF]);
                     else
                     {
                         var text = Encoding.Unicode.GetBytes(Convert.ToString(row[i], System.Globalization.CultureInfo.InvariantCulture));
-                        o.AddRange([.. BitConverter.GetBytes((ushort)text.Length), .. text]);
+                        reply.AddRange([.. BitConverter.GetBytes((ushort)text.Length), .. text]);
                     }
             }
-            Done(o, 0x11, rows.Count);
+            Done(reply, 0x11, rows.Count);
         } while (reader.NextResult());
     }
 }
 
-static void Token(List<byte> o, byte type, byte[] body)
+static void Token(List<byte> reply, byte type, byte[] body)
 {
-    o.Add(type);
-    o.AddRange(BitConverter.GetBytes((ushort)body.Length));
-    o.AddRange(body);
+    reply.Add(type);
+    reply.AddRange(BitConverter.GetBytes((ushort)body.Length));
+    reply.AddRange(body);
 }
 
-static void Done(List<byte> o, ushort status, long count)
+static void Done(List<byte> reply, ushort status, long count)
 {
-    o.Add(0xFD);
-    o.AddRange(BitConverter.GetBytes(status));
-    o.AddRange([0, 0, .. BitConverter.GetBytes(count)]);
+    reply.Add(0xFD);
+    reply.AddRange(BitConverter.GetBytes(status));
+    reply.AddRange([0, 0, .. BitConverter.GetBytes(count)]);
 }
 
-static void Send(Stream s, List<byte> o)
+static void Send(Stream stream, List<byte> reply)
 {
-    for (int i = 0, id = 1; i == 0 || i < o.Count; i += 4088, id++)
+    for (int i = 0, id = 1; i == 0 || i < reply.Count; i += 4088, id++)
     {
-        int n = Math.Min(4088, o.Count - i);
-        s.Write([4, (byte)(i + n >= o.Count ? 1 : 0), (byte)((n + 8) >> 8), (byte)(n + 8), 0, 0, (byte)id, 0]);
-        s.Write(o.GetRange(i, n).ToArray());
+        int size = Math.Min(4088, reply.Count - i);
+        stream.Write([4, (byte)(i + size >= reply.Count ? 1 : 0), (byte)((size + 8) >> 8), (byte)(size + 8), 0, 0, (byte)id, 0]);
+        stream.Write(reply.GetRange(i, size).ToArray());
     }
 }
